@@ -662,7 +662,8 @@ namespace PageCurlEffect
                     {
                         from_corner.x = -(sel_width - i);
                         from_corner.y = -(sel_height - j);
-                        double this_angle = Math.Acos(v_dot(from_corner, corner) / (v_mag(from_corner) * mag1));
+                        // Rounding can put the cosine of a pixel on the diagonal just above 1, where Acos is NaN.
+                        double this_angle = Math.Acos(Math.Min(1, v_dot(from_corner, corner) / (v_mag(from_corner) * mag1)));
                         // Ratio scales RGB only. With Shad_Tr 255, a pixel on the diagonal keeps
                         // its colour and one halfway across the wedge is halved; with Shad_Tr 0
                         // the whole area turns black.

@@ -175,6 +175,14 @@ namespace PageCurlTests
         }
 
         [Fact]
+        public void ShadowKeepsTheColourOnTheDiagonal()
+        {
+            // On this size the cosine of (8, 144) rounds to just above 1.
+            Surface src = Picture(240, 150);
+            Assert.Equal(src[8, 144], Curl(src)[8, 144]);
+        }
+
+        [Fact]
         public void PixelsOutsideTheSelectionAreUnchanged()
         {
             Rectangle selection = new Rectangle(10, 6, 20, 12);
