@@ -1,18 +1,15 @@
 // Stand-in for the host's API (namespace PaintDotNet.Effects): the image editor that loads the plug-in
 // is not rebuilt. The public calls are what the host does with an effect: create its properties, its
 // dialog's control info and window properties, hand it its surfaces and run it.
-using System;
 using System.Drawing;
 using PaintDotNet.IndirectUI;
 using PaintDotNet.PropertySystem;
 
 namespace PaintDotNet.Effects
 {
-    [Flags]
     public enum EffectFlags
     {
-        None = 0,
-        Configurable = 1
+        Configurable
     }
 
     public class EffectEnvironmentParameters
@@ -60,13 +57,11 @@ namespace PaintDotNet.Effects
             Name = name;
             Image = image;
             SubMenuName = subMenuName;
-            Flags = flags;
         }
 
         public string Name { get; }
         public Image Image { get; }
         public string SubMenuName { get; }
-        public EffectFlags Flags { get; }
         public EffectEnvironmentParameters EnvironmentParameters { get; set; }
         protected RenderArgs SrcArgs { get; private set; }
         protected RenderArgs DstArgs { get; private set; }
