@@ -237,7 +237,7 @@ namespace PageCurlEffect
             Back_Col = (int)newToken.GetProperty<StaticListChoiceProperty>(PropertyNames.back_col).Value;
             Back_Tr = (byte)newToken.GetProperty<Int32Property>(PropertyNames.back_tr).Value;
             CurlPow = newToken.GetProperty<DoubleProperty>(PropertyNames.curlPow).Value;
-            QltyAA = (byte)newToken.GetProperty<Int32Property>(PropertyNames.qlty).Value;
+            QltyAA = newToken.GetProperty<Int32Property>(PropertyNames.qlty).Value;
             BackImage = newToken.GetProperty<BooleanProperty>(PropertyNames.backimage).Value;
             Shad_Tr = (byte)newToken.GetProperty<Int32Property>(PropertyNames.shad_tr).Value;
             Curl_Col = (int)newToken.GetProperty<StaticListChoiceProperty>(PropertyNames.curl_col).Value;
@@ -264,7 +264,7 @@ namespace PageCurlEffect
             ColorW.A = Back_Tr;
 
             // Initial antialias pass data
-            aaLevel = QltyAA; ;
+            aaLevel = QltyAA;
             // Quality 5 gives 26 samples. Quality 0 still builds one sample, but the antialiased
             // path is skipped.
             aaSamples = (aaLevel * aaLevel) + 1;
@@ -274,8 +274,8 @@ namespace PageCurlEffect
             {
                 // Samples form a lattice over the unit pixel. For level 2 there are 5 samples: x =
                 // 0, 0.4, 0.8, 0.2, 0.6 and y = 0, 0.2, 0.4, 0.6, 0.8.
-                double x = (double)(i * aaLevel) / (double)(aaSamples);
-                double y = (double)(i) / (double)(aaSamples);
+                double x = (double)(i * aaLevel) / aaSamples;
+                double y = (double)i / aaSamples;
                 x = x - (int)x;
                 aaPoints[i] = new PointF((float)(x), (float)(y));
             }
@@ -344,7 +344,7 @@ namespace PageCurlEffect
             // diagl runs from (0,0) to (sel_width, sel_height); diagr runs from the far corner to
             // right_tangent; diagb joins the two touch points; diagm runs from the far corner to
             // (center.x, 0). diagb is dy/dx, the others are dx/dy.
-            diagl_slope = (double)(sel_width) / sel_height;
+            diagl_slope = (double)sel_width / sel_height;
             diagr_slope = (sel_width - right_tangent.x) / (sel_height - right_tangent.y);
             diagb_slope = (right_tangent.y - left_tangent.y) / (right_tangent.x - left_tangent.x);
             diagm_slope = (sel_width - center.x) / (sel_height);
@@ -501,12 +501,12 @@ namespace PageCurlEffect
         public ColorBgra get_pixel(Surface image, int x, int y)
         {
             if (Corner == 0 || Corner == 2)
-                x = (sel_width - 1) - x;;
+                x = (sel_width - 1) - x;
             if (Corner == 0 || Corner == 1)
                 y = (sel_height - 1) - y;
             if (Axe == 1)
             {
-                y = (sel_height - 1) - y; int n = x;                ;
+                y = (sel_height - 1) - y; int n = x;
                 x = y;
                 y = ((true_sel_height - 1) - n);
 
@@ -651,7 +651,6 @@ namespace PageCurlEffect
             // Angle at the far corner between the diagonal and the line to right_tangent; the
             // shadow fades across this wedge.
             largest_angle = Math.Acos(v_dot(corner, from_right_t) / (mag1 * mag2));
-            ;
             for (j = sel_height - 1; j >= 0; j--)
             {
                 for (i = 0; i < sel_width; i++)
