@@ -222,10 +222,10 @@ namespace PageCurlEffect
             base.OnCustomizeConfigUIWindowProperties(props);
         }
 
-        int Back_Col;
-        int Curl_Col;
-        int Corner;
-        int Axe;
+        colorchoice Back_Col;
+        colorchoice Curl_Col;
+        corners Corner;
+        axis Axe;
         int QltyAA;
         bool BackImage;
         ColorBgra ColorW;
@@ -234,16 +234,16 @@ namespace PageCurlEffect
         {
             // Get parameters
             ColorW = ColorBgra.FromOpaqueInt32(newToken.GetProperty<Int32Property>(PropertyNames.colorW).Value);
-            Back_Col = (int)newToken.GetProperty<StaticListChoiceProperty>(PropertyNames.back_col).Value;
+            Back_Col = (colorchoice)newToken.GetProperty<StaticListChoiceProperty>(PropertyNames.back_col).Value;
             Back_Tr = (byte)newToken.GetProperty<Int32Property>(PropertyNames.back_tr).Value;
             CurlPow = newToken.GetProperty<DoubleProperty>(PropertyNames.curlPow).Value;
             QltyAA = newToken.GetProperty<Int32Property>(PropertyNames.qlty).Value;
             BackImage = newToken.GetProperty<BooleanProperty>(PropertyNames.backimage).Value;
             Shad_Tr = (byte)newToken.GetProperty<Int32Property>(PropertyNames.shad_tr).Value;
-            Curl_Col = (int)newToken.GetProperty<StaticListChoiceProperty>(PropertyNames.curl_col).Value;
+            Curl_Col = (colorchoice)newToken.GetProperty<StaticListChoiceProperty>(PropertyNames.curl_col).Value;
             Curl_Tr = (byte)newToken.GetProperty<Int32Property>(PropertyNames.curl_tr).Value;
-            Corner = (int)newToken.GetProperty<StaticListChoiceProperty>(PropertyNames.corner).Value;
-            Axe = (int)newToken.GetProperty<StaticListChoiceProperty>(PropertyNames.axe).Value;
+            Corner = (corners)newToken.GetProperty<StaticListChoiceProperty>(PropertyNames.corner).Value;
+            Axe = (axis)newToken.GetProperty<StaticListChoiceProperty>(PropertyNames.axe).Value;
 
             base.OnSetRenderInfo(newToken, dstArgs, srcArgs);
 
@@ -297,7 +297,7 @@ namespace PageCurlEffect
 
                 // The horizontal axis runs the same geometry with width and height swapped;
                 // put_pixel and get_pixel transpose the result back.
-                if (Axe == 0)
+                if (Axe == axis.Vertical)
                 {
                     sel_width  = true_sel_width;
                     sel_height = true_sel_height;               
@@ -465,14 +465,14 @@ namespace PageCurlEffect
         /// </summary>
         public void put_pixel(int x, int y, ColorBgra p)
         {
-            if (Corner == 0 || Corner == 2)
+            if (Corner == corners.upper_left || Corner == corners.lower_left)
                 x = (sel_width - 1) - x;
-            if (Corner == 0 || Corner == 1)
+            if (Corner == corners.upper_left || Corner == corners.upper_right)
                 y = (sel_height - 1) - y;
-            // Example: a box 200 wide and 100 tall with Axe 1 gives sel_width 100 and sel_height
+            // Example: a box 200 wide and 100 tall with Axe Horizontal gives sel_width 100 and sel_height
             // 200; algorithm (10, 0) becomes y' = 199, then x = 199 and y = 99 - 10 = 89, back
             // inside the real box.
-            if (Axe == 1)
+            if (Axe == axis.Horizontal)
             {
                 y = (sel_height - 1) - y; int n = x;
                 x = y;
@@ -480,7 +480,7 @@ namespace PageCurlEffect
 
                 // For these two corners the transposed result is also turned by 180°, so the curl
                 // lands on the chosen corner.
-                if (Corner == 1 || Corner == 2) // Vertical vs Horizontal
+                if (Corner == corners.upper_right || Corner == corners.lower_left)
                 {
                     x = (true_sel_width - 1) - x;
                     y = (true_sel_height - 1) - y;
@@ -500,17 +500,17 @@ namespace PageCurlEffect
         /// </summary>
         public ColorBgra get_pixel(Surface image, int x, int y)
         {
-            if (Corner == 0 || Corner == 2)
+            if (Corner == corners.upper_left || Corner == corners.lower_left)
                 x = (sel_width - 1) - x;
-            if (Corner == 0 || Corner == 1)
+            if (Corner == corners.upper_left || Corner == corners.upper_right)
                 y = (sel_height - 1) - y;
-            if (Axe == 1)
+            if (Axe == axis.Horizontal)
             {
                 y = (sel_height - 1) - y; int n = x;
                 x = y;
                 y = ((true_sel_height - 1) - n);
 
-                if (Corner == 1 || Corner == 2) // Vertical vs Horizontal
+                if (Corner == corners.upper_right || Corner == corners.lower_left)
                 {
                     x = (true_sel_width - 1) - x;
                     y = (true_sel_height - 1) - y;
@@ -588,11 +588,11 @@ namespace PageCurlEffect
                                 {
                                     count++;
 
-                                    if (Back_Col == 2)
+                                    if (Back_Col == colorchoice.ColorWheel)
                                         col_ratio = ColorW;
-                                    else if (Back_Col == 0)
+                                    else if (Back_Col == colorchoice.Primary)
                                         col_ratio = PC;
-                                    else if (Back_Col == 1)
+                                    else if (Back_Col == colorchoice.Secondary)
                                         col_ratio = SC;
 
                                     sumB += col_ratio.B;
@@ -618,11 +618,11 @@ namespace PageCurlEffect
                             col = get_pixel(base.SrcArgs.Surface, i, j);
                         else // Background Transparency color 
                         {
-                            if (Back_Col == 2)
+                            if (Back_Col == colorchoice.ColorWheel)
                                 col = ColorW;
-                            else if (Back_Col == 0)
+                            else if (Back_Col == colorchoice.Primary)
                                 col = PC;
-                            else if (Back_Col == 1)
+                            else if (Back_Col == colorchoice.Secondary)
                                 col = SC;
                         }
                     }
@@ -704,11 +704,11 @@ namespace PageCurlEffect
             angle2 = Math.Acos(v_dot(corner_p, from_right) / (mag1 * mag2));
 
             // Only the RGB of curl_color is used; its alpha plays no part in the blend.
-            if (Curl_Col == 2)
+            if (Curl_Col == colorchoice.ColorWheel)
                 curl_color = ColorW;
-            else if (Curl_Col == 0)
+            else if (Curl_Col == colorchoice.Primary)
                 curl_color = PC;
-            else if (Curl_Col == 1)
+            else if (Curl_Col == colorchoice.Secondary)
                 curl_color = SC;
 
             for (j = sel_height - 1; j >= 0; j--)
@@ -757,10 +757,6 @@ namespace PageCurlEffect
             qlty
         }
 
-        /// <summary>
-        /// Corner is compared as the int of this enum (upper_left 0 … lower_right 3); reordering
-        /// the members changes which corner is curled.
-        /// </summary>
         public enum corners
         {
             upper_left,
@@ -769,19 +765,12 @@ namespace PageCurlEffect
             lower_right,
         }
 
-        /// <summary>
-        /// Axe 0 means Vertical; the geometry swaps width and height only for 1.
-        /// </summary>
         public enum axis
         {
             Vertical,
             Horizontal
         }
 
-        /// <summary>
-        /// Back_Col and Curl_Col compare against these ints (Primary 0, Secondary 1, ColorWheel 2);
-        /// keep the order.
-        /// </summary>
         public enum colorchoice
         {
             Primary,
