@@ -693,7 +693,7 @@ namespace PageCurlEffect
             vector_t from_point;
             vector_t corner_p;
             vector_t from_right;
-            double mag1, mag2, angle1, angle2, angle3;
+            double mag1, mag2, angle1, angle2, brightness;
             // Curl_Tr scaled to 0–1 for blending.
             double cTransp = Curl_Tr / 255d;
 
@@ -725,16 +725,16 @@ namespace PageCurlEffect
                         // gives sin(π/2)^CurlPow = 1, and both edges give 0 (black). CurlPow 0
                         // makes every pixel 1, a flat colour; larger values narrow the bright
                         // band.
-                        angle3 = Math.Pow(Math.Sin(Math.PI * angle1 / angle2), CurlPow);
+                        brightness = Math.Pow(Math.Sin(Math.PI * angle1 / angle2), CurlPow);
                         // Reads the destination, so this pass must run after paint_background and
                         // shade_under, and the curl blends over what they wrote, keeping that
                         // alpha.
                         temp = get_pixel(base.DstArgs.Surface, i, j);
                         // Curl_Tr 255 shows only the shaded curl colour; 0 leaves the destination
                         // unchanged.
-                        temp.R = Int32Util.ClampToByte((int)(cTransp * (angle3 * curl_color.R) + (1 - cTransp) * temp.R));
-                        temp.G = Int32Util.ClampToByte((int)(cTransp * (angle3 * curl_color.G) + (1 - cTransp) * temp.G));
-                        temp.B = Int32Util.ClampToByte((int)(cTransp * (angle3 * curl_color.B) + (1 - cTransp) * temp.B));
+                        temp.R = Int32Util.ClampToByte((int)(cTransp * (brightness * curl_color.R) + (1 - cTransp) * temp.R));
+                        temp.G = Int32Util.ClampToByte((int)(cTransp * (brightness * curl_color.G) + (1 - cTransp) * temp.G));
+                        temp.B = Int32Util.ClampToByte((int)(cTransp * (brightness * curl_color.B) + (1 - cTransp) * temp.B));
 
                         put_pixel(i, j, temp);
                     }
