@@ -21,15 +21,15 @@ namespace PageCurlEffect
         /// the region in brackets, so only the neutral French or Russian culture matches; all
         /// others fall back to English.
         /// </summary>
-        public static string CICC = System.Globalization.CultureInfo.CurrentUICulture.EnglishName;
+        public static string UILanguage = System.Globalization.CultureInfo.CurrentUICulture.EnglishName;
 
         public static string StaticName
         {
             get
             {
-                if (CICC == "French")
+                if (UILanguage == "French")
                     return "Corner un coin de page";
-                else if (CICC == "Russian")
+                else if (UILanguage == "Russian")
                     return "Изгиб страницы";
                 else
                     return "Page Curl";
@@ -58,9 +58,9 @@ namespace PageCurlEffect
         {
             get
             {
-                if (CICC == "French")
+                if (UILanguage == "French")
                     return "Copyright ©2017 par MelraRio\nTous droits réservés.";
-                else if (CICC == "Russian")
+                else if (UILanguage == "Russian")
                     return "Copyright ©MelraRio, 2017\nВсе права защищены.";
                 else
                     return "Copyright ©2017 by MelraRio\nAll rights reserved.";
@@ -123,7 +123,7 @@ namespace PageCurlEffect
         {
             ControlInfo configUI = CreateDefaultConfigUI(props);
 
-            if (CICC == "French")
+            if (UILanguage == "French")
             {
                 configUI.SetPropertyControlValue(PropertyNames.colorW, ControlInfoPropertyNames.DisplayName, "Choix de la Couleur");
                 configUI.SetPropertyControlValue(PropertyNames.backimage, ControlInfoPropertyNames.Description, "Conserver l'arrière plan");
@@ -142,7 +142,7 @@ namespace PageCurlEffect
                 pci.SetValueDisplayName(corners.upper_left, "en haut à gauche");
                 pci.SetValueDisplayName(corners.upper_right, "en haut à droite");
             }
-            else if (CICC == "Russian")
+            else if (UILanguage == "Russian")
             {
                 configUI.SetPropertyControlValue(PropertyNames.colorW, ControlInfoPropertyNames.DisplayName, "Выбор цвета");
                 configUI.SetPropertyControlValue(PropertyNames.backimage, ControlInfoPropertyNames.Description, "Сохранять фон");

@@ -98,8 +98,8 @@ namespace PageCurlTests
         [InlineData("Russian", "Угол изгиба", "нижний левый", "Сохранять фон")]
         public void DialogLabelsFollowTheLanguage(string language, string cornerLabel, string lowerLeft, string keepImage)
         {
-            string saved = PageCurlFx.CICC;
-            PageCurlFx.CICC = language;
+            string saved = PageCurlFx.UILanguage;
+            PageCurlFx.UILanguage = language;
             try
             {
                 PageCurlFx fx = Effect(Primary, null);
@@ -115,7 +115,7 @@ namespace PageCurlTests
             }
             finally
             {
-                PageCurlFx.CICC = saved;
+                PageCurlFx.UILanguage = saved;
             }
         }
 
